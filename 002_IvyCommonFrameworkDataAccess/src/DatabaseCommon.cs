@@ -212,7 +212,7 @@ namespace Ivy.Common.Framework.DataAccess
 
 
             /* Reset the New Entity flag if it was a new row, to Resolve after save btn clicked*/
-            pDataEntityBase.EntityState = EntityState.Unchanged;
+            pDataEntityBase.EntityState = EntityState.UnChanged;
         }
 
     }
