@@ -17,17 +17,9 @@ namespace Ivy.Common.Framework.Base
         private DeleteType lSys_DeleteType = DeleteType.HardDeleteAllowed;
         private DateTime? lSys_DateOfCreation = null;
         private DateTime? lSys_DateOfModification = null;
-        /// <summary>
-        /// Creator defaults to "-1" while the modifier defaults to empty, so the two fields are
-        /// blank in different ways until set.
-        /// </summary>
-        private String lSys_CreatedByID = "-1";
+        private String lSys_CreatedByID = String.Empty;
         private String lSys_ModifiedByID = String.Empty;
-        /// <summary>
-        /// A new record starts flagged as deleted; code that saves a fresh entity must clear this
-        /// flag itself.
-        /// </summary>
-        private Boolean lSys_IsDeleted = true;
+        private Boolean lSys_IsDeleted = false;
         /// <summary>
         /// -1 marks an entity with no owning organisation assigned.
         /// </summary>

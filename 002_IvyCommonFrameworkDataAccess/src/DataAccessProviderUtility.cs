@@ -47,7 +47,7 @@ namespace Ivy.Common.Framework.DataAccess
         /// Each constant must match an invariant name registered with DbProviderFactories or
         /// GetFactory throws.
         /// </summary>
-        private const string _OleDbDataProvider = "System.Data.OledbClient";
+        private const string _OleDbDataProvider = "System.Data.OleDb";
         private const string _OracleDataProvider = "System.Data.OracleClient";
 
         /// <summary>
@@ -480,14 +480,12 @@ namespace Ivy.Common.Framework.DataAccess
         /// <param name="ParameterValue"></param>
         public static void RemoveParameter(DbCommand Command, string ParameterName, DbType DataType, Object ParameterValue)
         {
-            // A fresh parameter object is never an item of the collection, so Remove is given an
-            // object the command does not hold.
             DbParameter param = Command.CreateParameter();
             param.ParameterName = ParameterName;
             param.DbType = DataType;
             param.Value = ParameterValue;
 
-            Command.Parameters.Remove(param);
+            Command.Parameters.RemoveAt(param.ParameterName);
         }
         /// <summary>
         /// Removes a parameter which is created using the current DataProvider's Factory

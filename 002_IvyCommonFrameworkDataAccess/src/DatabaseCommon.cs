@@ -204,8 +204,7 @@ namespace Ivy.Common.Framework.DataAccess
             pDataEntityBase.Sys_DeleteType = (DeleteType)pDbDataReader["Sys_DeleteType"];
             pDataEntityBase.Sys_IsDeleted = Convert.ToBoolean(pDbDataReader["Sys_IsDeleted"]);
             pDataEntityBase.Sys_OrganizationID = Convert.ToInt32(pDbDataReader["Sys_OrganizationID"]);
-            // Sys_InitialPrimaryKeys is not read back, so the entity keeps whatever value it
-            // already held.
+            pDataEntityBase.Sys_InitialPrimaryKeys = Convert.ToString(pDbDataReader["Sys_InitialPrimaryKeys"]);
             pDataEntityBase.Sys_WorkstationName = Convert.ToString(pDbDataReader["Sys_WorkstationName"]);
             /* Update Time stamp*/
             pDataEntityBase.ConcurrencyTimeStamp = Convert.ToDateTime(pDbDataReader["Sys_DateOfModification"]);
