@@ -112,16 +112,12 @@ namespace Ivy.Common.Framework.EmailUtility
         }
 
 
-        /// <summary>
-        /// Returns the raw setting unchanged; despite the name, no conversion from semicolons to
-        /// commas happens.
-        /// </summary>
         public string GetComaSeperatedDefaultAlertMailAddresses()
         {
             string lMailAddressesComaSeperated = string.Empty;
 
             AppSettingsReader appSettingsReader = new AppSettingsReader();
-            lMailAddressesComaSeperated = appSettingsReader.GetValue(_AlertReceiverDefaultEmails, typeof(System.String)).ToString();
+            lMailAddressesComaSeperated = appSettingsReader.GetValue(_AlertReceiverDefaultEmails, typeof(System.String)).ToString().Replace(';', ',');
 
             return lMailAddressesComaSeperated;
         }
@@ -179,6 +175,10 @@ namespace Ivy.Common.Framework.EmailUtility
                     if (emailAddressType == EmailAddressType.SendBcc)
                     {
                         mailMessageObject.Bcc.Add(mailAddress);
+                    }
+                    if (emailAddressType == EmailAddressType.ReplyTo)
+                    {
+                        mailMessageObject.ReplyToList.Add(mailAddress);
                     }
                 }
             }
