@@ -166,7 +166,7 @@ namespace Ivy.Common.Framework.Tests
             Assert.Equal("@Second", lCommand.Parameters.Cast<DbParameter>().Single().ParameterName);
 
             DataAccessProviderUtility.RemoveParameter(lCommand, lCommand.Parameters["@Second"]);
-            Assert.Equal(0, lCommand.Parameters.Count);
+            Assert.Empty(lCommand.Parameters);
             Assert.Throws<Exception>(() => DataAccessProviderUtility.RemoveParameter(lCommand, new SqlParameter()));
         }
 
@@ -234,7 +234,7 @@ namespace Ivy.Common.Framework.Tests
             Assert.Throws<SystemException>(() => DatabaseCommon.InsertStoredProcForParameterDatEntityBase(lCommand, new Item()));
             Assert.Throws<SystemException>(() => DatabaseCommon.UpdateStoredProcForParameterDatEntityBase(lCommand, new Item()));
             Assert.Throws<SystemException>(() => DatabaseCommon.DeleteStoredProcdureForParameterDataEntity(lCommand, new Item()));
-            Assert.Equal(0, lCommand.Parameters.Count);
+            Assert.Empty(lCommand.Parameters);
         }
     }
 }
