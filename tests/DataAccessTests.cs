@@ -146,12 +146,14 @@ namespace Ivy.Common.Framework.Tests
             DbCommand lCommand = DataAccessProviderUtility.CreateCommand();
 
             DataAccessProviderUtility.AddParameter(lCommand, "@Empty", ParameterDirection.Input, DbType.String, "");
+            DataAccessProviderUtility.AddParameter(lCommand, "@Null", ParameterDirection.Input, DbType.String, null);
             DataAccessProviderUtility.AddParameter(lCommand, "@Text", ParameterDirection.Input, DbType.String, "x");
             DataAccessProviderUtility.AddParameter(lCommand, DataAccessProviderUtility.CreateParameter("DataProvider"));
 
             Assert.Equal(DBNull.Value, lCommand.Parameters["@Empty"].Value);
+            Assert.Equal(DBNull.Value, lCommand.Parameters["@Null"].Value);
             Assert.Equal("x", lCommand.Parameters["@Text"].Value);
-            Assert.Equal(3, lCommand.Parameters.Count);
+            Assert.Equal(4, lCommand.Parameters.Count);
             Assert.Throws<Exception>(() => DataAccessProviderUtility.AddParameter(lCommand, new SqlParameter("@Other", 1)));
         }
 
@@ -183,6 +185,9 @@ namespace Ivy.Common.Framework.Tests
 
             Assert.Equal(new[] { "ID", "Name", "Sys_DateOfCreation" }, lColumns.Take(3));
             Assert.Equal(11, lColumns.Length);
+            Assert.Equal(ConnectionState.Open, lConnection.State);
+            lConnection.Close();
+            Assert.Single(DataAccessProviderUtility.GetTableColumnList(lConnection, "Other"));
             Assert.Equal(ConnectionState.Closed, lConnection.State);
             Assert.Throws<Exception>(() => DataAccessProviderUtility.GetTableList(lConnection));
         }
@@ -221,8 +226,10 @@ namespace Ivy.Common.Framework.Tests
 
                 Item lFresh = new Item();
                 lFresh.Sys_ModifiedByID = "carol";
+                lFresh.Sys_CreatedByID = "dave";
                 UpdateItem(lConnection, 7, lFresh);
                 Assert.False(ReadItem(lConnection, 7).Sys_IsDeleted);
+                Assert.Equal("carol", ReadItem(lConnection, 7).Sys_ModifiedByID);
             }
         }
 

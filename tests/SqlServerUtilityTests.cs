@@ -44,9 +44,12 @@ namespace Ivy.Common.Framework.Tests
         [Fact]
         public void GetSQLServerDbTableList_ThrowsForAnUnknownDatabase()
         {
-            SqlException lError = Assert.Throws<SqlException>(() => SqlServerUtility.SqlServerUtility.GetSQLServerDbTableList(ConnectionString(""), "Missing"));
+            // With one pooled connection, a list after the error works only if the failed call released it.
+            string lOnePooled = ConnectionString("") + ";Max Pool Size=1;Connect Timeout=3";
+            SqlException lError = Assert.Throws<SqlException>(() => SqlServerUtility.SqlServerUtility.GetSQLServerDbTableList(lOnePooled, "Missing"));
 
             Assert.Equal(911, lError.Number);
+            Assert.Equal(new[] { "Staff" }, Column(SqlServerUtility.SqlServerUtility.GetSQLServerDbTableList(lOnePooled, "Hr"), "TABLE_NAME"));
         }
     }
 }

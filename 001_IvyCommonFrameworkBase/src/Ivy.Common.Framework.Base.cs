@@ -45,9 +45,9 @@ namespace Ivy.Common.Framework.Base
         public String Sys_CreatedByID
         {
             get { return lSys_CreatedByID; }
-            // Setting the creator also overwrites the modifier, so assign Sys_ModifiedByID after
-            // Sys_CreatedByID or the later value is lost.
-            set { lSys_CreatedByID = value; lSys_ModifiedByID = value; }
+            // Setting the creator also moves a modifier that still equals it, so a new entity starts
+            // with both equal while a modifier set on its own is kept.
+            set { if (lSys_ModifiedByID == lSys_CreatedByID) { lSys_ModifiedByID = value; } lSys_CreatedByID = value; }
         }
 
         [DataMember]

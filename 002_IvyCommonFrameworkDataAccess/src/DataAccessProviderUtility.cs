@@ -435,9 +435,8 @@ namespace Ivy.Common.Framework.DataAccess
             param.ParameterName = ParameterName;
             param.Direction = ParamDirection;
             param.DbType = DataType;
-            // An empty string is stored as DBNull only for DbType.String; a null ParameterValue
-            // throws at ToString before any check.
-            if (DataType == DbType.String && ParameterValue.ToString() == string.Empty)
+            // An empty string or a null is stored as DBNull only for DbType.String.
+            if (DataType == DbType.String && Convert.ToString(ParameterValue) == string.Empty)
             {
                 param.Value = System.DBNull.Value;
             }
@@ -563,9 +562,10 @@ namespace Ivy.Common.Framework.DataAccess
                 command.CommandText = "SELECT * FROM [" + (pTableName ?? string.Empty).Replace("]", "]]") + "] WHERE 1=2";
                 command.CommandType = CommandType.Text;
                 command.Connection = pDbConnection;
-                // The connection is opened if needed but always closed at the end, even when the
-                // caller opened it.
-                if (pDbConnection.State != ConnectionState.Open) { pDbConnection.Open(); }
+                // The connection is opened if needed and then closed at the end; a connection the
+                // caller opened stays open.
+                bool lOpenedHere = pDbConnection.State != ConnectionState.Open;
+                if (lOpenedHere) { pDbConnection.Open(); }
 
                 /* Prepare Command makes efficient use of Command for subsequent uses*/
                 command.Prepare();
@@ -584,10 +584,9 @@ namespace Ivy.Common.Framework.DataAccess
                 }
 
                 /* Dispose the Command, close connection */
+                reader.Close();
                 command.Dispose();
-                // The reader is never closed or disposed here; closing the connection is what
-                // releases it.
-                pDbConnection.Close();
+                if (lOpenedHere) { pDbConnection.Close(); }
             }
             catch (System.Exception exp) { throw exp; }
 

@@ -207,12 +207,12 @@ namespace Ivy.Common.Framework.EmailUtility
         #region Email Sender Methods
         public void SendEmail(MailMessage mailMessageObject)
         {
-            SendEmail(GetSmptClient(), mailMessageObject);
+            using (SmtpClient lSmtpClient = GetSmptClient()) { SendEmail(lSmtpClient, mailMessageObject); }
         }
 
         public void SendEmail(string AppSettingsConfigKeyForSmtpServer, MailMessage mailMessageObject)
         {
-            SendEmail(GetSmptClient(AppSettingsConfigKeyForSmtpServer), mailMessageObject);
+            using (SmtpClient lSmtpClient = GetSmptClient(AppSettingsConfigKeyForSmtpServer)) { SendEmail(lSmtpClient, mailMessageObject); }
         }
 
         public void SendEmail(SmtpClient smtpClientObject, MailMessage mailMessageObject)

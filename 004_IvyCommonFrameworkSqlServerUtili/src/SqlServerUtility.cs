@@ -37,13 +37,15 @@ namespace Ivy.Common.Framework.SqlServerUtility
         {
             try
             {
-                SqlConnection conn = new SqlConnection(pConnectionString);
-                conn.Open();
-                // GetSchema needs the open connection and returns one row per database on the
-                // server.
-                DataTable dt = conn.GetSchema("Databases");
-                conn.Close();
-                return dt;
+                using (SqlConnection conn = new SqlConnection(pConnectionString))
+                {
+                    conn.Open();
+                    // GetSchema needs the open connection and returns one row per database on the
+                    // server.
+                    DataTable dt = conn.GetSchema("Databases");
+                    conn.Close();
+                    return dt;
+                }
             }
             catch (Exception ex)
             {
@@ -59,18 +61,20 @@ namespace Ivy.Common.Framework.SqlServerUtility
         {
             try
             {
-                SqlConnection conn = new SqlConnection(pConnectionString);
-                conn.Open();
-                if (!string.IsNullOrEmpty(DatabaseName))
+                using (SqlConnection conn = new SqlConnection(pConnectionString))
                 {
-                    // Only switch when a name is given; otherwise tables come from the database
-                    // the connection string selects.
-                    conn.ChangeDatabase(DatabaseName);
+                    conn.Open();
+                    if (!string.IsNullOrEmpty(DatabaseName))
+                    {
+                        // Only switch when a name is given; otherwise tables come from the database
+                        // the connection string selects.
+                        conn.ChangeDatabase(DatabaseName);
+                    }
+                    // Lists tables of the current database, so this must run after ChangeDatabase.
+                    DataTable dt = conn.GetSchema("Tables");
+                    conn.Close();
+                    return dt;
                 }
-                // Lists tables of the current database, so this must run after ChangeDatabase.
-                DataTable dt = conn.GetSchema("Tables");
-                conn.Close();
-                return dt;
             }
             catch (Exception ex)
             {
