@@ -228,8 +228,9 @@ namespace Ivy.Common.Framework.Tests
                 lFresh.Sys_ModifiedByID = "carol";
                 lFresh.Sys_CreatedByID = "dave";
                 UpdateItem(lConnection, 7, lFresh);
-                Assert.False(ReadItem(lConnection, 7).Sys_IsDeleted);
-                Assert.Equal("carol", ReadItem(lConnection, 7).Sys_ModifiedByID);
+                Item lFreshRead = ReadItem(lConnection, 7);
+                Assert.False(lFreshRead.Sys_IsDeleted);
+                Assert.Equal("carol", lFreshRead.Sys_ModifiedByID);
             }
         }
 
