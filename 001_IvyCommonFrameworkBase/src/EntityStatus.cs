@@ -3,7 +3,7 @@ using System;
 namespace Ivy.Common.Framework.Base
 {
     /// <summary>
-    /// Entity״̬
+    /// Entity status
     /// </summary>
     [Serializable]
     public enum EntityStatus
