@@ -47,7 +47,7 @@ namespace Ivy.Common.Framework.EmailUtility
             String DefaultSmtpServerPrefixString = appSettingsReader.GetValue(_DefaultSmtpServer, typeof(System.String)).ToString();
             // Throws NullReferenceException if the FrameworkIvyConfigSection section is not
             // declared in the configuration file.
-            SmtpServer lSmtpServerConfiguration = ((global::Ivy.Common.Framework.Configuration.FrameworkIvyConfigSection)(System.Configuration.ConfigurationManager.GetSection(_FrameworkIvyConfigSection))).SmtpMailServers[DefaultSmtpServerPrefixString];
+            SmtpServer lSmtpServerConfiguration = ((FrameworkIvyConfigSection)ConfigurationManager.GetSection(_FrameworkIvyConfigSection)).SmtpMailServers[DefaultSmtpServerPrefixString];
 
             lSmtpClient = CreateSmtpClientInstance(lSmtpServerConfiguration);
 
@@ -57,7 +57,7 @@ namespace Ivy.Common.Framework.EmailUtility
         public SmtpClient GetSmptClient(string AppSettingsConfigKeyForSmtpServer)
         {
             SmtpClient lSmtpClient;
-            SmtpServer lSmtpServerConfiguration = ((global::Ivy.Common.Framework.Configuration.FrameworkIvyConfigSection)(System.Configuration.ConfigurationManager.GetSection(_FrameworkIvyConfigSection))).SmtpMailServers[AppSettingsConfigKeyForSmtpServer];
+            SmtpServer lSmtpServerConfiguration = ((FrameworkIvyConfigSection)ConfigurationManager.GetSection(_FrameworkIvyConfigSection)).SmtpMailServers[AppSettingsConfigKeyForSmtpServer];
 
             lSmtpClient = CreateSmtpClientInstance(lSmtpServerConfiguration);
 
