@@ -38,7 +38,6 @@ namespace Ivy.Common.Framework.EmailUtility
         #region Smtp Client
         public SmtpClient GetSmptClient()
         {
-            SmtpClient lSmtpClient;
             AppSettingsReader appSettingsReader = new AppSettingsReader();
 
 
@@ -49,19 +48,14 @@ namespace Ivy.Common.Framework.EmailUtility
             // declared in the configuration file.
             SmtpServer lSmtpServerConfiguration = ((FrameworkIvyConfigSection)ConfigurationManager.GetSection(_FrameworkIvyConfigSection)).SmtpMailServers[DefaultSmtpServerPrefixString];
 
-            lSmtpClient = CreateSmtpClientInstance(lSmtpServerConfiguration);
-
-            return lSmtpClient;
+            return CreateSmtpClientInstance(lSmtpServerConfiguration);
         }
 
         public SmtpClient GetSmptClient(string AppSettingsConfigKeyForSmtpServer)
         {
-            SmtpClient lSmtpClient;
             SmtpServer lSmtpServerConfiguration = ((FrameworkIvyConfigSection)ConfigurationManager.GetSection(_FrameworkIvyConfigSection)).SmtpMailServers[AppSettingsConfigKeyForSmtpServer];
 
-            lSmtpClient = CreateSmtpClientInstance(lSmtpServerConfiguration);
-
-            return lSmtpClient;
+            return CreateSmtpClientInstance(lSmtpServerConfiguration);
         }
 
         public SmtpClient GetSmptClient(string smtpHost, string smtpPort, string smtpUserId, string smtpUserPassword, bool isPasswordEncrypted, bool isSSLEnabled, bool isUseDefaultCredentials)
@@ -100,26 +94,19 @@ namespace Ivy.Common.Framework.EmailUtility
         #region Email Utility Methods
         public string[] GetDefaultAlertMailAdresses()
         {
-            string[] lMailAddressArray;
-
             AppSettingsReader appSettingsReader = new AppSettingsReader();
             // AppSettingsReader.GetValue throws when the key is missing from appSettings. Empty
             // entries from stray semicolons are kept in the returned array.
             string lMailAddessSemiColonSepeared = appSettingsReader.GetValue(_AlertReceiverDefaultEmails, typeof(System.String)).ToString();
-            lMailAddressArray = lMailAddessSemiColonSepeared.Split(';');
 
-            return lMailAddressArray;
+            return lMailAddessSemiColonSepeared.Split(';');
         }
 
 
         public string GetComaSeperatedDefaultAlertMailAddresses()
         {
-            string lMailAddressesComaSeperated = string.Empty;
-
             AppSettingsReader appSettingsReader = new AppSettingsReader();
-            lMailAddressesComaSeperated = appSettingsReader.GetValue(_AlertReceiverDefaultEmails, typeof(System.String)).ToString().Replace(';', ',');
-
-            return lMailAddressesComaSeperated;
+            return appSettingsReader.GetValue(_AlertReceiverDefaultEmails, typeof(System.String)).ToString().Replace(';', ',');
         }
 
 
