@@ -19,8 +19,6 @@ namespace Ivy.Common.Framework.DataAccess
         {
             // The field list and the value list are spliced into one INSERT, so both must keep the
             // same nine columns in the same order.
-            string commandText = string.Empty;
-
             StringBuilder fields = new StringBuilder();
 
             // Position matters: the first entry here pairs with the first entry of
@@ -36,11 +34,8 @@ namespace Ivy.Common.Framework.DataAccess
             // The last column has no trailing comma, so a caller appending further columns must
             // add its own separator first.
             fields.Append("[Sys_WorkstationName] ");
-            
 
-            commandText = fields.ToString();
-
-            return commandText;
+            return fields.ToString();
         }
 
 
@@ -53,8 +48,6 @@ namespace Ivy.Common.Framework.DataAccess
             // This list lines up by position with InsertSQlCommandTextForFieldsDataEntityBase;
             // adding or moving an entry in one without the other shifts every value into the wrong
             // column.
-            string commandText = string.Empty;
-
             StringBuilder parameters = new StringBuilder();
 
             parameters.Append("@Sys_DateOfCreation, ");
@@ -70,11 +63,8 @@ namespace Ivy.Common.Framework.DataAccess
             parameters.Append("@Sys_OrganizationID, ");
             parameters.Append("@Sys_InitialPrimaryKeys, ");
             parameters.Append("@Sys_WorkstationName ");
-            
 
-            commandText = parameters.ToString();
-
-            return commandText;
+            return parameters.ToString();
         }
         /// <summary>
         /// Inserts the default parameters for with DatEntityBase properties.
@@ -126,7 +116,7 @@ namespace Ivy.Common.Framework.DataAccess
             DataAccessProviderUtility.AddParameter(pDbCommand, "@Sys_DeleteType", ParameterDirection.Input, DbType.Int32, System.Convert.ToInt32(pDataEntity.Sys_DeleteType));
             // Unlike insert, update sends the delete flag as a parameter, so the update text must
             // declare @Sys_IsDeleted.
-            DataAccessProviderUtility.AddParameter(pDbCommand, "@Sys_IsDeleted", ParameterDirection.Input, DbType.Boolean, System.Convert.ToBoolean(pDataEntity.Sys_IsDeleted));
+            DataAccessProviderUtility.AddParameter(pDbCommand, "@Sys_IsDeleted", ParameterDirection.Input, DbType.Boolean, pDataEntity.Sys_IsDeleted);
             DataAccessProviderUtility.AddParameter(pDbCommand, "@Sys_OrganizationID", ParameterDirection.Input, DbType.Int32, pDataEntity.Sys_OrganizationID);
             DataAccessProviderUtility.AddParameter(pDbCommand, "@Sys_InitialPrimaryKeys", ParameterDirection.Input, DbType.String, pDataEntity.Sys_InitialPrimaryKeys);
             DataAccessProviderUtility.AddParameter(pDbCommand, "@Sys_WorkstationName", ParameterDirection.Input, DbType.String, pDataEntity.Sys_WorkstationName);
