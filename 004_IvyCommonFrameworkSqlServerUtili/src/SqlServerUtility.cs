@@ -19,9 +19,7 @@ namespace Ivy.Common.Framework.SqlServerUtility
             {
                 // The enumerator lists only the SQL Server instances on the local network that
                 // answer when asked.
-                SqlDataSourceEnumerator instance = SqlDataSourceEnumerator.Instance;
-                DataTable dt = instance.GetDataSources();
-                return dt;
+                return SqlDataSourceEnumerator.Instance.GetDataSources();
             }
             catch (Exception ex)
             {
